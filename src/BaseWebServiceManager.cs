@@ -1,4 +1,3 @@
-using Financial.ViewModels;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 

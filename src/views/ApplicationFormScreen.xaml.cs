@@ -26,6 +26,18 @@ namespace Financial.views
         /// Base64 payloads of the chosen attachments, copied into the request as they are.
         /// </summary>
         string pictureImage, panImage, aadharFrontImage, aadharBackImage, pdfFile;
+
+        /// <summary>
+        /// These controls are built in code by InitializeComponent, and the handlers below
+        /// reference them directly.
+        /// </summary>
+        CustomEntry NameEntry, PincodeEntry, StateEntry, MobileNumberEntry, EmailEntry, AmountEntry, PanCardEntry, AadharCardEntry;
+        Editor AddressEntry;
+        Image PictureImage, PanImage, AadharFrontImage, AadharBackImage;
+        Label infoText;
+        Button btnText;
+        ContentView overlay;
+
         public ApplicationFormScreen()
         {
             InitializeComponent();
@@ -35,6 +47,415 @@ namespace Financial.views
         {
             this.type = type;
             InitializeComponent();
+        }
+
+        //builds the page layout
+        private void InitializeComponent()
+        {
+            BackgroundColor = Color.FromRgb(248, 247, 247);
+            NavigationPage.SetHasNavigationBar(this, false);
+
+            var labelColor = Color.FromRgb(37, 37, 37);
+            var buttonColor = Color.FromRgb(39, 60, 159);
+
+            T ForPlatform<T>(T iOS, T android)
+            {
+                if (Device.RuntimePlatform == Device.iOS)
+                    return iOS;
+                if (Device.RuntimePlatform == Device.Android)
+                    return android;
+                return default(T);
+            }
+
+            Label FieldLabel(string text)
+            {
+                return new Label
+                {
+                    FontSize = 14,
+                    Text = text,
+                    Margin = new Thickness(15, 5, 0, 0),
+                    HorizontalTextAlignment = TextAlignment.Start,
+                    FontAttributes = FontAttributes.None,
+                    TextColor = labelColor,
+                    HorizontalOptions = LayoutOptions.Start,
+                    VerticalOptions = LayoutOptions.Start
+                };
+            }
+
+            CustomEntry FieldEntry(bool numeric)
+            {
+                var entry = new CustomEntry
+                {
+                    Margin = new Thickness(5, 10, 0, 0),
+                    FontSize = 14,
+                    HeightRequest = 40,
+                    BackgroundColor = Color.Transparent,
+                    VerticalOptions = LayoutOptions.Start,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    TextColor = Color.Black
+                };
+                entry.SetValue(CustomEntry.BorderColorProperty, Color.FromRgb(183, 183, 183));
+                if (numeric)
+                    entry.Keyboard = Keyboard.Numeric;
+                return entry;
+            }
+
+            StackLayout Separator()
+            {
+                return new StackLayout
+                {
+                    Margin = new Thickness(10, 0, 10, 0),
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalOptions = LayoutOptions.Start,
+                    HeightRequest = 1,
+                    BackgroundColor = Color.FromRgb(225, 225, 225)
+                };
+            }
+
+            Image PickerImage()
+            {
+                return new Image
+                {
+                    HorizontalOptions = LayoutOptions.Center,
+                    VerticalOptions = LayoutOptions.Center,
+                    HeightRequest = 80,
+                    WidthRequest = 80,
+                    Source = "browse_pic.png"
+                };
+            }
+
+            AbsoluteLayout ImagePicker(Image image, string caption, EventHandler tapped)
+            {
+                var picker = new AbsoluteLayout
+                {
+                    VerticalOptions = LayoutOptions.Start,
+                    HorizontalOptions = LayoutOptions.Start,
+                    Margin = new Thickness(0)
+                };
+                var tap = new TapGestureRecognizer();
+                tap.Tapped += tapped;
+                picker.GestureRecognizers.Add(tap);
+                picker.Children.Add(image);
+                picker.Children.Add(new Label
+                {
+                    FontSize = 12,
+                    Text = caption,
+                    Margin = new Thickness(0),
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    FontAttributes = FontAttributes.None,
+                    TextColor = labelColor,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    HeightRequest = 80,
+                    WidthRequest = 80,
+                    VerticalOptions = LayoutOptions.CenterAndExpand
+                });
+                return picker;
+            }
+
+            #region---Header---
+            var backButton = new StackLayout
+            {
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center,
+                Margin = new Thickness(0, 10, 0, 0)
+            };
+            var backTap = new TapGestureRecognizer();
+            backTap.Tapped += Back_Tapped;
+            backButton.GestureRecognizers.Add(backTap);
+            backButton.Children.Add(new Image
+            {
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center,
+                HeightRequest = 55,
+                WidthRequest = 55,
+                Source = "back_icon.png",
+                Margin = ForPlatform(new Thickness(5, 10, 25, 10), new Thickness(5, -10, 25, 10))
+            });
+
+            var title = new Label
+            {
+                FontSize = 20,
+                Text = "Application Form",
+                FontAttributes = FontAttributes.Bold,
+                TextColor = Color.White,
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                VerticalOptions = LayoutOptions.Center,
+                Margin = ForPlatform(new Thickness(0, 10, 0, 0), new Thickness(0, 5, 0, 0))
+            };
+
+            var bell = new StackLayout
+            {
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center,
+                Margin = new Thickness(0, 10, 0, 0)
+            };
+            bell.Children.Add(new Image
+            {
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center,
+                HeightRequest = 25,
+                WidthRequest = 25,
+                Source = "bellIcon.png",
+                Margin = ForPlatform(new Thickness(25, 10, 25, 10), new Thickness(25, 5, 25, 10))
+            });
+
+            var header = new StackLayout
+            {
+                BackgroundColor = Color.FromRgb(103, 59, 183),
+                Orientation = StackOrientation.Horizontal,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.Start,
+                HeightRequest = ForPlatform(90d, 50d)
+            };
+            header.Children.Add(backButton);
+            header.Children.Add(title);
+            header.Children.Add(bell);
+            #endregion
+
+            #region---Form fields---
+            NameEntry = FieldEntry(false);
+            NameEntry.Placeholder = "Type Here";
+            NameEntry.PlaceholderColor = Color.FromRgb(205, 206, 210);
+
+            AddressEntry = new Editor
+            {
+                Margin = new Thickness(5, 10, 0, 0),
+                FontSize = 14,
+                VerticalOptions = LayoutOptions.Start,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                TextColor = Color.Black
+            };
+
+            PincodeEntry = FieldEntry(true);
+            PincodeEntry.TextChanged += Pincode_TextChanged;
+
+            StateEntry = FieldEntry(false);
+
+            MobileNumberEntry = FieldEntry(true);
+            MobileNumberEntry.TextChanged += MobileNumber_TextChanged;
+
+            EmailEntry = FieldEntry(false);
+
+            AmountEntry = FieldEntry(true);
+            AmountEntry.TextChanged += Amount_TextChanged;
+
+            PanCardEntry = FieldEntry(false);
+            PanCardEntry.TextChanged += PanCard_TextChanged;
+
+            AadharCardEntry = FieldEntry(true);
+            AadharCardEntry.TextChanged += Aadhar_TextChanged;
+
+            PictureImage = PickerImage();
+            PanImage = PickerImage();
+            AadharFrontImage = PickerImage();
+            AadharBackImage = PickerImage();
+
+            var imageRow = new StackLayout
+            {
+                Margin = new Thickness(10, 10, 10, 0),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.Start,
+                HeightRequest = 100,
+                Orientation = StackOrientation.Horizontal
+            };
+            imageRow.Children.Add(ImagePicker(PictureImage, "Picture", Picture_Tapped));
+            imageRow.Children.Add(ImagePicker(PanImage, "PAN Card Front Picture", PAN_Tapped));
+            imageRow.Children.Add(ImagePicker(AadharFrontImage, "Aadhar Front Picture", AadharFront_Tapped));
+            imageRow.Children.Add(ImagePicker(AadharBackImage, "Aadhar back Picture", AadharBack_Tapped));
+
+            infoText = FieldLabel("Bank Statement (Last 6 Months) : ");
+
+            btnText = new Button
+            {
+                Margin = new Thickness(20, 0, 20, 0),
+                BackgroundColor = buttonColor,
+                VerticalOptions = LayoutOptions.Start,
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                WidthRequest = 125,
+                Text = "Upload (.pdf)",
+                HeightRequest = 50,
+                TextColor = Color.White,
+                FontAttributes = FontAttributes.Bold,
+                FontSize = 15,
+                CornerRadius = 0
+            };
+            btnText.Clicked += PdfFile_Clicked;
+
+            var statementRow = new StackLayout
+            {
+                Margin = new Thickness(10, 10, 10, 0),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.Start,
+                Orientation = StackOrientation.Horizontal
+            };
+            statementRow.Children.Add(infoText);
+            statementRow.Children.Add(btnText);
+
+            var submitButton = new Button
+            {
+                Margin = new Thickness(20, 10, 20, 10),
+                BackgroundColor = buttonColor,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                Text = "Submit",
+                TextColor = Color.White,
+                FontAttributes = FontAttributes.Bold,
+                FontSize = 15,
+                CornerRadius = 0
+            };
+            submitButton.Clicked += Submit_Clicked;
+
+            var form = new StackLayout
+            {
+                Margin = new Thickness(0, 10, 0, 0),
+                Orientation = StackOrientation.Vertical,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand
+            };
+            AbsoluteLayout.SetLayoutBounds(form, new Rectangle(0, 0, 1, 1));
+            AbsoluteLayout.SetLayoutFlags(form, AbsoluteLayoutFlags.All);
+            form.Children.Add(FieldLabel("Applicant Name : "));
+            form.Children.Add(NameEntry);
+            form.Children.Add(Separator());
+            form.Children.Add(FieldLabel("Address : "));
+            form.Children.Add(AddressEntry);
+            form.Children.Add(Separator());
+            form.Children.Add(FieldLabel("Pincode : "));
+            form.Children.Add(PincodeEntry);
+            form.Children.Add(Separator());
+            form.Children.Add(FieldLabel("State : "));
+            form.Children.Add(StateEntry);
+            form.Children.Add(Separator());
+            form.Children.Add(FieldLabel("Mobile Number : "));
+            form.Children.Add(MobileNumberEntry);
+            form.Children.Add(Separator());
+            form.Children.Add(FieldLabel("E - Mail : "));
+            form.Children.Add(EmailEntry);
+            form.Children.Add(Separator());
+            form.Children.Add(FieldLabel("Loan Amount (Min 50 laksh) : "));
+            form.Children.Add(AmountEntry);
+            form.Children.Add(Separator());
+            form.Children.Add(FieldLabel("PAN Card Number : "));
+            form.Children.Add(PanCardEntry);
+            form.Children.Add(Separator());
+            form.Children.Add(FieldLabel("Aadhar Card Number : "));
+            form.Children.Add(AadharCardEntry);
+            form.Children.Add(Separator());
+            form.Children.Add(imageRow);
+            form.Children.Add(statementRow);
+            form.Children.Add(submitButton);
+            #endregion
+
+            #region---Page body---
+            var card = new Frame
+            {
+                CornerRadius = 8,
+                Margin = new Thickness(0),
+                HasShadow = false,
+                Opacity = 20,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                BackgroundColor = Color.White
+            };
+            AbsoluteLayout.SetLayoutBounds(card, new Rectangle(0, 0, 1, 1));
+            AbsoluteLayout.SetLayoutFlags(card, AbsoluteLayoutFlags.All);
+
+            var cardLayout = new AbsoluteLayout
+            {
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                Margin = new Thickness(0, 10, 0, 20)
+            };
+            cardLayout.Children.Add(card);
+            cardLayout.Children.Add(form);
+
+            var scrollContent = new StackLayout
+            {
+                Margin = new Thickness(20, 0, 20, 0),
+                Orientation = StackOrientation.Vertical,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand
+            };
+            scrollContent.Children.Add(new Image
+            {
+                Source = "ofg.png",
+                Margin = new Thickness(0, 25, 0, 0),
+                WidthRequest = 70,
+                HeightRequest = 60,
+                VerticalOptions = LayoutOptions.Start,
+                HorizontalOptions = LayoutOptions.CenterAndExpand
+            });
+            scrollContent.Children.Add(cardLayout);
+
+            var scroll = new ScrollView
+            {
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Content = scrollContent
+            };
+
+            var contentGrid = new Grid
+            {
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand
+            };
+            contentGrid.Children.Add(scroll);
+
+            var mainGrid = new Grid
+            {
+                RowSpacing = 0,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand
+            };
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            mainGrid.Children.Add(header);
+            Grid.SetRow(contentGrid, 1);
+            mainGrid.Children.Add(contentGrid);
+
+            var mainLayout = new StackLayout
+            {
+                Orientation = StackOrientation.Vertical,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                VerticalOptions = LayoutOptions.FillAndExpand
+            };
+            AbsoluteLayout.SetLayoutBounds(mainLayout, new Rectangle(0, 0, 1, 1));
+            AbsoluteLayout.SetLayoutFlags(mainLayout, AbsoluteLayoutFlags.All);
+            mainLayout.Children.Add(mainGrid);
+            #endregion
+
+            #region---Loading overlay---
+            overlay = new ContentView
+            {
+                IsVisible = false,
+                BackgroundColor = Color.FromRgba(128, 128, 128, 192),
+                Padding = new Thickness(10, 0),
+                Content = new ActivityIndicator
+                {
+                    WidthRequest = 110,
+                    HeightRequest = 70,
+                    IsRunning = true,
+                    IsVisible = true,
+                    Color = Color.Black,
+                    HorizontalOptions = LayoutOptions.CenterAndExpand,
+                    VerticalOptions = LayoutOptions.CenterAndExpand
+                }
+            };
+            AbsoluteLayout.SetLayoutBounds(overlay, new Rectangle(0, 0, 1, 1));
+            AbsoluteLayout.SetLayoutFlags(overlay, AbsoluteLayoutFlags.All);
+            #endregion
+
+            var root = new AbsoluteLayout
+            {
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand
+            };
+            root.Children.Add(mainLayout);
+            root.Children.Add(overlay);
+
+            Content = root;
         }
 
         void Back_Tapped(object sender, EventArgs e)
