@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")"
 port=${1:-5080}
-dotnet build Financial.sln -nologo -v q
+dotnet build Financial.sln -nologo -v q -clp:NoSummary
 dotnet stubs/Server/bin/Debug/net10.0/Server.dll "$port" &
 server=$!
 trap 'kill $server' EXIT

@@ -128,7 +128,11 @@ namespace Phone
         string Pick()
         {
             output.WriteLine("pick:");
-            return lines.TryTake(out var path, Timeout.Infinite) ? path.Trim() : null;
+            var path = lines.TryTake(out var line, Timeout.Infinite) ? line.Trim() : "";
+            if (path == "" || File.Exists(path))
+                return path;
+            output.WriteLine("no file: " + path);
+            return null;
         }
 
         /// <summary>On a page change, enables the new page as a renderer would and shows it.</summary>
