@@ -209,11 +209,11 @@ namespace Phone
         List<View> Tappable(string target)
         {
             var page = CurrentPage;
-            var named = Fields<View>(page).Where(f => f.Key == target).Select(f => f.Value);
-            var buttons = Views(page).OfType<Button>().Where(b => b.Text == target);
-            var gestures = Views(page).OfType<View>().Where(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
-                && Views(v).Any(d => (d as Label)?.Text == target || ((d as Image)?.Source as FileImageSource)?.File == target));
-            return named.Concat(buttons).Concat(gestures).Distinct().ToList();
+            var named = Fields<View>(page).Where(f => f.Key == target).Select(f => f.Value).ToList();
+            return Views(page).OfType<View>().Where(v => v is Button button
+                ? button.Text == target || named.Contains(v)
+                : v.GestureRecognizers.OfType<TapGestureRecognizer>().Any() && (named.Contains(v)
+                    || Views(v).Any(d => (d as Label)?.Text == target || ((d as Image)?.Source as FileImageSource)?.File == target))).ToList();
         }
 
         T Field<T>(string name) where T : Element
