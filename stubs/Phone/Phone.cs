@@ -67,7 +67,7 @@ namespace Phone
             {
                 var buttons = args.Buttons.Concat(new[] { args.Destruction, args.Cancel }).Where(b => b != null);
                 output.WriteLine("choose: " + string.Join(", ", buttons));
-                args.SetResult(lines.TryTake(out var choice, Timeout.Infinite) ? choice : args.Cancel);
+                args.SetResult(lines.TryTake(out var choice, Timeout.Infinite) ? choice.Trim() : args.Cancel);
             });
             MessagingCenter.Subscribe<SplashScreen>(this, "hideFullScreen", _ => output.WriteLine("full screen: off"));
             MessagingCenter.Subscribe<LoginScreen>(this, "closeApp", _ => closed = true);

@@ -5,6 +5,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using Financial.helpers;
 using Financial.models;
@@ -104,8 +105,8 @@ namespace Server
 
         ResponseRegistration VerifyOtp(RequestRegistration request)
         {
-            if (request.mobileNumber == null || !users.TryGetValue(request.mobileNumber, out var user)
-                || user.Details.Id != request.id || user.Details.OTP != request.otp)
+            var user = users.Values.FirstOrDefault(u => u.Details.Id == request.id);
+            if (user == null || user.Details.OTP != request.otp)
                 return Answer("Invalid", "Invalid OTP.");
             user.Verified = true;
             return Answer("OK", "Mobile number verified.", user.Details);
