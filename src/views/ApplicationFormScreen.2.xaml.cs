@@ -158,6 +158,7 @@ namespace Financial.views
             }
 
             // PhotoSize.Small asks the plugin for a downscaled copy of the picked photo.
+            file?.Dispose();
             file = await CrossMedia.Current.PickPhotoAsync(new Plugin.Media.Abstractions.PickMediaOptions
             {
                 PhotoSize = PhotoSize.Small,
@@ -186,6 +187,7 @@ namespace Financial.views
                 return;
             }
 
+            file?.Dispose();
             file = await CrossMedia.Current.PickPhotoAsync(new Plugin.Media.Abstractions.PickMediaOptions
             {
                 PhotoSize = PhotoSize.Small,
@@ -212,6 +214,7 @@ namespace Financial.views
                 return;
             }
 
+            file?.Dispose();
             file = await CrossMedia.Current.PickPhotoAsync(new Plugin.Media.Abstractions.PickMediaOptions
             {
                 PhotoSize = PhotoSize.Small,
@@ -238,6 +241,7 @@ namespace Financial.views
                 return;
             }
 
+            file?.Dispose();
             file = await CrossMedia.Current.PickPhotoAsync(new Plugin.Media.Abstractions.PickMediaOptions
             {
                 PhotoSize = PhotoSize.Small,
@@ -291,12 +295,17 @@ namespace Financial.views
         {
             #region---Validates entered data and proceed to post on success
             if (!PersonalDetailsValidation())
+            {
+                await DisplayAlert("Message", infoText.Text, "OK");
+                Button_Clicked(sender, e);
                 return;
+            }
             else
             {
                 // The overlay covers the form while the uploads run. Each exit path below is
                 // responsible for hiding it.
                 overlay.IsVisible = true;
+                files.Clear();
                 #region  Pan image post
                 // Trim on these App paths requires them to be non-null. A path counts only when it
                 // is both non-blank and present on disk.
@@ -423,10 +432,13 @@ namespace Financial.views
 
                 var path = await ConvertPDFtoBase64();
 
-                // "tokenExpiry" here means no statement file was readable, and navigation does not
-                // happen.
+                // "tokenExpiry" here means no statement file was readable or the token was refused,
+                // and navigation does not happen.
                 if (path == "tokenExpiry")
+                {
+                    overlay.IsVisible = false;
                     return;
+                }
                 else
                 {
                     // ConvertPDFtoBase64 returns "base64,fileName,extension,path". For example,
@@ -615,8 +627,8 @@ namespace Financial.views
         /// <param name="path">File path</param>
         async Task<string> UploadFile(UploadFileModel upload, String path)
         {
-            // The message is reset first, so a missing file or an unhandled exception returns ""
-            // rather than a previous result.
+            // The message is reset first, so a missing file returns "" rather than a previous
+            // result.
             message = "";
             if (File.Exists(path))
             {
@@ -638,8 +650,8 @@ namespace Financial.views
                     var response = await App.TodoManager.RefreshTokenAsync();
 
                     // A result of "200" means the token is usable and the upload goes ahead. "440"
-                    // triggers another refresh and a retry. Any other value shows a credentials
-                    // alert and resets the main page.
+                    // triggers another refresh and a retry, whose result is returned. Any other value
+                    // shows a credentials alert, resets the main page and stops the submit.
                     if (response == "200")
                     {
                         var json = await postFile(App.BaseURL + "rest/mb/secure/" + App.currentUser.user.id + "/applications/"
@@ -648,17 +660,17 @@ namespace Financial.views
                     else if (response == "440")
                     {
                         await App.TodoManager.RefreshTokenAsync();
-                        UploadFile(upload, path);
+                        return await UploadFile(upload, path);
                     }
                     else
                     {
                         overlay.IsVisible = false;
                         await DisplayAlert("Message", "Please check your credentials.", "OK");
                         App.SetMainPage("");
+                        return "tokenExpiry";
                     }
 
-                    // This point is reached on every branch that does not throw, so "success" is
-                    // returned even after the credentials branch.
+                    // Only a posted file reaches this point.
                     message = "success";
                     // After each upload, the serialized model without null members is saved
                     // through the platform text service under App.files.
@@ -667,8 +679,8 @@ namespace Financial.views
                 }
                 catch (Exception e)
                 {
-                    // Only an inner exception whose message is "Token Expired!" is handled. Any
-                    // other exception falls through and returns the empty message.
+                    // An inner exception whose message is "Token Expired!" refreshes the token and
+                    // posts again. Any other exception is shown and stops the submit.
                     if (e.InnerException?.Message == "Token Expired!")
                     {
                         var responses = await App.TodoManager.RefreshTokenAsync();
@@ -677,18 +689,26 @@ namespace Financial.views
                         {
                             var json = await postFile(App.BaseURL + "rest/mb/secure/" + App.currentUser.user.id + "/applications/"
                                            + App.currentUser.application.application_id + "/uploadfile", path, fileDict);
+                            message = "success";
                         }
                         else if (responses == "440")
                         {
                             await App.TodoManager.RefreshTokenAsync();
-                            UploadFile(upload, path);
+                            return await UploadFile(upload, path);
                         }
                         else
                         {
                             overlay.IsVisible = false;
                             await DisplayAlert("Message", "Please check your credentials.", "OK");
                             App.SetMainPage("");
+                            return "tokenExpiry";
                         }
+                    }
+                    else
+                    {
+                        overlay.IsVisible = false;
+                        await DisplayAlert("Message", e.Message, "OK");
+                        return "tokenExpiry";
                     }
                 }
             }
@@ -717,9 +737,9 @@ namespace Financial.views
                     string fileName = System.IO.Path.GetFileName(requestUrl);
                     var extension = System.IO.Path.GetExtension(requestUrl);
 
-                    // The PDF bytes are sent as UTF-8 text in the "file" form field, separately
+                    // The PDF bytes are sent Base64-encoded in the "file" form field, separately
                     // from the path handed to postFile.
-                    var contents = System.Text.Encoding.UTF8.GetString(PDFAsBytes);
+                    var contents = Convert.ToBase64String(PDFAsBytes);
 
                     var response = await App.TodoManager.RefreshTokenAsync();
 
@@ -738,18 +758,19 @@ namespace Financial.views
                     else if (response == "440")
                     {
                         await App.TodoManager.RefreshTokenAsync();
-                        ConvertPDFtoBase64();
+                        return await ConvertPDFtoBase64();
                     }
                     else
                     {
                         overlay.IsVisible = false;
                         await DisplayAlert("Message", "Please check your credentials.", "OK");
                         App.SetMainPage("");
+                        return "tokenExpiry";
                     }
                     // The parts are joined with commas. Base64 text never contains a comma, so the
                     // first split part is always the full encoding. The caller reads the remaining
                     // fields by position.
-                    return Convert.ToBase64String(PDFAsBytes) + ',' + fileName + ',' + extension + ',' + requestUrl;
+                    return contents + ',' + fileName + ',' + extension + ',' + requestUrl;
                 }
                 else
                 {
