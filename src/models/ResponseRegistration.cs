@@ -15,7 +15,6 @@ namespace Financial.models
         public string Email { get; set; }
         public string PanNumber { get; set; }
         public string Password { get; set; }
-        public string OTP { get; set; }
         public bool CanApply { get; set; }
     }
 }

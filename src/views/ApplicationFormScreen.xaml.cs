@@ -533,7 +533,7 @@ namespace Financial.views
                 AmountEntry.Focus();
                 return isError;
             }
-            else if (long.Parse(AmountEntry.Text.Trim()) < 1000000)
+            else if (!long.TryParse(AmountEntry.Text.Trim(), out long amount) || amount < 1000000)
             {
                 isError = true;
                 alertMsg = "Please enter the Amount more than 1000000";
@@ -779,6 +779,7 @@ namespace Financial.views
             catch (Exception e)
             {
                 this.overlay.IsVisible = false;
+                await DisplayAlert("", "Cannot connect to the server. Please try again", "OK");
             }
         }
 
@@ -901,7 +902,10 @@ namespace Financial.views
                     return;
                 // Resizes the image to fit within 1024 by 768 before encoding, keeping the upload
                 // size bounded.
-                var img = await ImageResizer.ResizeImage(ReadFully(file.GetStream()), 1024f, 768f);
+                byte[] img;
+                using (file)
+                using (var stream = file.GetStream())
+                    img = await ImageResizer.ResizeImage(ReadFully(stream), 1024f, 768f);
                 byte[] resizedImage = img;
                 if (type.Equals("Picture"))
                 {
@@ -944,7 +948,10 @@ namespace Financial.views
 
                 if (file == null)
                     return;
-                var img = await ImageResizer.ResizeImage(ReadFully(file.GetStream()), 1024f, 768f);
+                byte[] img;
+                using (file)
+                using (var stream = file.GetStream())
+                    img = await ImageResizer.ResizeImage(ReadFully(stream), 1024f, 768f);
                 byte[] resizedImage = img;
                 if (type.Equals("Picture"))
                 {

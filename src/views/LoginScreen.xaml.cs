@@ -116,7 +116,7 @@ namespace Financial.views
 
         /// <summary>
         /// async void, so exceptions never reach Login_Clicked; the catch here hides the overlay
-        /// but shows no message.
+        /// and shows the connection message.
         /// </summary>
         public async void callLoginService()
         {
@@ -155,8 +155,8 @@ namespace Financial.views
                     {
                         ResponseRegistration objLogin = new ResponseRegistration();
                         objLogin = JsonConvert.DeserializeObject<ResponseRegistration>(strResponse);
-                        // Throws if Status is missing; the catch then hides the overlay with no
-                        // alert.
+                        // Throws if Status is missing; the catch then hides the overlay and
+                        // shows the connection message.
                         if (objLogin.Status.Equals("OK"))
                         {
                             // Kept in a shared static so later screens can read the logged-in
@@ -184,6 +184,7 @@ namespace Financial.views
             catch (Exception)
             {
                 overlay.IsVisible = false;
+                await DisplayAlert("", "Cannot connect to the server. Please try again", "OK");
             }
         }
     }

@@ -27,14 +27,8 @@ namespace Financial.views
             }
             else
             {
-                if (OTPEntry.Text.Trim().Equals(responseRegistration.dataDetails.OTP))
-                {
-                    callOTPService();
-                }
-                else
-                {
-                    DisplayAlert("", "Invalid OTP.","OK");
-                }
+                // The server checks the code the user typed and answers "Invalid OTP." itself.
+                callOTPService();
             }
         }
 
@@ -66,7 +60,7 @@ namespace Financial.views
                     email = responseRegistration.dataDetails.Email,
                     panNumber = responseRegistration.dataDetails.PanNumber,
                     password = responseRegistration.dataDetails.Password,
-                    otp = responseRegistration.dataDetails.OTP,
+                    otp = Otp,
                     id = responseRegistration.dataDetails.Id
                     };
 
@@ -84,17 +78,19 @@ namespace Financial.views
                     }
                     else
                     {
-                        responseRegistration = JsonConvert.DeserializeObject<ResponseRegistration>(strResponse);
-                        if (responseRegistration.Status.Equals("OK"))
+                        // Read into a local, so a refused code keeps the registration details
+                        // for the next try.
+                        ResponseRegistration response = JsonConvert.DeserializeObject<ResponseRegistration>(strResponse);
+                        if (response.Status.Equals("OK"))
                         {
-                            GeneralConstants.responseRegistration = responseRegistration;
+                            GeneralConstants.responseRegistration = response;
                             var dashboard = new DashboardScreen();
                             await Navigation.PushAsync(dashboard);
                         }
                         else
                         {
                             overlay.IsVisible = false;
-                            await DisplayAlert("", responseRegistration.Message??"", "OK");
+                            await DisplayAlert("", response.Message??"", "OK");
                         }
                     }
                 }
@@ -107,6 +103,7 @@ namespace Financial.views
             catch (Exception e)
             {
                 overlay.IsVisible = false;
+                await DisplayAlert("", "Cannot connect to the server. Please try again", "OK");
             }
         }
     }

@@ -222,6 +222,7 @@ namespace Financial.views
 			catch (Exception)
 			{
 				overlay.IsVisible = false;
+				await DisplayAlert("", "Cannot connect to the server. Please try again", "OK");
 			}
 		}
 

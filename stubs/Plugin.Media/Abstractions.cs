@@ -1,4 +1,5 @@
 // Stand-in for the media plug-in's abstractions (not served): the members the app calls.
+using System;
 using System.IO;
 
 namespace Plugin.Media.Abstractions
@@ -23,7 +24,7 @@ namespace Plugin.Media.Abstractions
         public int CustomPhotoSize { get; set; }
     }
 
-    public class MediaFile
+    public class MediaFile : IDisposable
     {
         public MediaFile(string path)
         {
@@ -35,6 +36,11 @@ namespace Plugin.Media.Abstractions
         public Stream GetStream()
         {
             return File.OpenRead(Path);
+        }
+
+        /// <summary>Holds no handle of its own: each stream GetStream opens is its caller's to close.</summary>
+        public void Dispose()
+        {
         }
     }
 }

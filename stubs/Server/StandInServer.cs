@@ -1,7 +1,8 @@
 // Stand-in for the app's REST server, which can't be had here: a small working replacement on loopback
 // that keeps users and applications in memory. It serves the modules GeneralConstants names, reads the
 // requests the app sends and answers in the shape the app reads. The OTP it makes is printed, as the
-// SMS would carry it. Start: dotnet run --project stubs/Server [-- port], port 5080 by default.
+// SMS would carry it, and never sent in a reply. Start: dotnet run --project stubs/Server [-- port],
+// port 5080 by default.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -22,6 +23,7 @@ namespace Server
         class User
         {
             public DataDetails Details;
+            public string Otp;
             public bool Verified;
         }
 
@@ -81,7 +83,7 @@ namespace Server
             {
                 if (user.Verified)
                     return Answer("Exists", "This mobile number is already registered. Please login.");
-                log.WriteLine($"server: OTP for {user.Details.MobileNumber} is {user.Details.OTP}");
+                log.WriteLine($"server: OTP for {user.Details.MobileNumber} is {user.Otp}");
                 return Answer("OtpPending", "Please verify the OTP sent to your mobile number.", user.Details);
             }
             user = new User
@@ -94,19 +96,19 @@ namespace Server
                     Email = request.email,
                     PanNumber = request.panNumber,
                     Password = request.password,
-                    OTP = RandomNumberGenerator.GetInt32(1000000).ToString("D6"),
                     CanApply = true
-                }
+                },
+                Otp = RandomNumberGenerator.GetInt32(1000000).ToString("D6")
             };
             users[request.mobileNumber] = user;
-            log.WriteLine($"server: OTP for {user.Details.MobileNumber} is {user.Details.OTP}");
+            log.WriteLine($"server: OTP for {user.Details.MobileNumber} is {user.Otp}");
             return Answer("OK", "OTP sent to your mobile number.", user.Details);
         }
 
         ResponseRegistration VerifyOtp(RequestRegistration request)
         {
             var user = users.Values.FirstOrDefault(u => u.Details.Id == request.id);
-            if (user == null || user.Details.OTP != request.otp)
+            if (user == null || user.Otp != request.otp)
                 return Answer("Invalid", "Invalid OTP.");
             user.Verified = true;
             return Answer("OK", "Mobile number verified.", user.Details);

@@ -59,7 +59,7 @@ namespace Financial.Tests
         {
             using (var phone = new PhoneSession())
             {
-                phone.Push(() => new OTPScreen("{\"Status\":\"OK\",\"dataDetails\":{\"Id\":\"1\",\"OTP\":\"123456\"}}"));
+                phone.Push(() => new OTPScreen("{\"Status\":\"OK\",\"dataDetails\":{\"Id\":\"1\"}}"));
                 phone.WaitFor("page: OTPScreen");
                 Assert.Equal("alert: Please enter the OTP field", phone.Expect("alert:", "type OTPEntry  ", "tap Submit"));
             }
@@ -139,6 +139,7 @@ namespace Financial.Tests
                     ("type EmailEntry asha.example.com", "Please enter valid EmailId"),
                     ("type EmailEntry asha@example.com", "Please enter the Amount field"),
                     ("type AmountEntry 999999", "Please enter the Amount more than 1000000"),
+                    ("type AmountEntry 20,00,000", "Please enter the Amount more than 1000000"),
                     ("type AmountEntry 1000000", "Please enter the Pan Card field"),
                     ("type PanCardEntry ABCDE1234F", "Please enter the Aadhar Card field"),
                     ("type AadharCardEntry 1234567812345678", "Please select the Profile picture"),

@@ -43,7 +43,7 @@ namespace Financial.Tests
             {
                 phone.Expect("page: OTPScreen", "tap Sign Up", "type NameEntry Asha", "type MobileNumberEntry 9000000001", "type EmailEntry asha@example.com",
                     "type PanCardEntry abcde1234f", "type PasswordEntry secret", "type ConfirmPasswordEntry secret", "tap Sign Up");
-                var otp = Regex.Match(server.Log.ToString(), @"OTP for 9000000001 is (\d{6})").Groups[1].Value;
+                var otp = SentOtp("9000000001");
                 var wrong = (otp[0] == '1' ? "2" : "1") + otp.Substring(1);
                 Assert.Equal("alert: Invalid OTP.", phone.Expect("alert:", "type OTPEntry " + wrong, "tap Submit"));
                 phone.Expect("page: DashboardScreen", "type OTPEntry " + otp, "tap Submit");
@@ -99,15 +99,18 @@ namespace Financial.Tests
                 Assert.Equal("alert: Cannot connect to the server. Please try again", phone.Expect("alert:", "type MobileNumberEntry 9000000004", "type PasswordEntry secret", "tap Login"));
         }
 
+        /// <summary>The OTP the server sent to mobile, as the SMS carries it: the app's replies never hold it.</summary>
+        string SentOtp(string mobile) => Regex.Match(server.Log.ToString(), $@"OTP for {mobile} is (\d{{6}})").Groups[1].Value;
+
         /// <summary>A user signed up and verified with password "secret", through the app's own client.</summary>
-        static void SignedUp(string mobile)
+        void SignedUp(string mobile)
         {
             var rest = new RestService();
             var json = GeneralConstants.ContentTypeApplicationJson;
             var request = new RequestRegistration { userName = "Asha", mobileNumber = mobile, email = "asha@example.com", panNumber = "ABCDE1234F", password = "secret" };
             var details = JsonConvert.DeserializeObject<ResponseRegistration>(rest.CallRestServices(GeneralConstants.RegistrationModule, JsonConvert.SerializeObject(request), json).Result).dataDetails;
             request.id = details.Id;
-            request.otp = details.OTP;
+            request.otp = SentOtp(mobile);
             Assert.Contains("\"OK\"", rest.CallRestServices(GeneralConstants.OTPModule, JsonConvert.SerializeObject(request), json).Result);
         }
     }
