@@ -607,8 +607,6 @@ namespace Financial.views
         /// </summary>
         private void MobileNumber_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var oldText = e.OldTextValue;
-            var newText = e.NewTextValue;
             String numberStr = MobileNumberEntry.Text;
             if (numberStr != null && !numberStr.Equals(""))
             {
@@ -629,8 +627,6 @@ namespace Financial.views
         }
         private void Pincode_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var oldText = e.OldTextValue;
-            var newText = e.NewTextValue;
             String numberStr = PincodeEntry.Text;
             if (numberStr != null && !numberStr.Equals(""))
             {
@@ -650,8 +646,6 @@ namespace Financial.views
         }
         private void Aadhar_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var oldText = e.OldTextValue;
-            var newText = e.NewTextValue;
             String numberStr = AadharCardEntry.Text;
             if (numberStr != null && !numberStr.Equals(""))
             {
@@ -675,8 +669,6 @@ namespace Financial.views
         /// </summary>
         private void PanCard_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var oldText = e.OldTextValue;
-            var newText = e.NewTextValue;
             String numberStr = PanCardEntry.Text;
             if (numberStr != null && !numberStr.Equals(""))
             {
@@ -689,8 +681,6 @@ namespace Financial.views
         /// </summary>
         private void Amount_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var oldText = e.OldTextValue;
-            var newText = e.NewTextValue;
             String numberStr = AmountEntry.Text;
             if (numberStr != null && !numberStr.Equals(""))
             {
@@ -712,8 +702,6 @@ namespace Financial.views
             try
             {
                 this.overlay.IsVisible = true;
-                string str = "";
-
                 RequestApplicationForm requestIndi = new RequestApplicationForm();
                 // Reads the signed-in user's number from the shared registration response, so that
                 // response must be loaded before this screen submits.
@@ -735,7 +723,7 @@ namespace Financial.views
 
                 requestIndi.applicationType = type;
 
-                str = JsonConvert.SerializeObject(requestIndi);
+                string str = JsonConvert.SerializeObject(requestIndi);
 
                 var strResponse = await App.WebserviceManager.CallRestServices(GeneralConstants.ApplicationModule, str, GeneralConstants.ContentTypeApplicationJson);
                
@@ -902,11 +890,10 @@ namespace Financial.views
                     return;
                 // Resizes the image to fit within 1024 by 768 before encoding, keeping the upload
                 // size bounded.
-                byte[] img;
+                byte[] resizedImage;
                 using (file)
                 using (var stream = file.GetStream())
-                    img = await ImageResizer.ResizeImage(ReadFully(stream), 1024f, 768f);
-                byte[] resizedImage = img;
+                    resizedImage = await ImageResizer.ResizeImage(ReadFully(stream), 1024f, 768f);
                 if (type.Equals("Picture"))
                 {
                     pictureImage = Convert.ToBase64String(resizedImage);
@@ -948,11 +935,10 @@ namespace Financial.views
 
                 if (file == null)
                     return;
-                byte[] img;
+                byte[] resizedImage;
                 using (file)
                 using (var stream = file.GetStream())
-                    img = await ImageResizer.ResizeImage(ReadFully(stream), 1024f, 768f);
-                byte[] resizedImage = img;
+                    resizedImage = await ImageResizer.ResizeImage(ReadFully(stream), 1024f, 768f);
                 if (type.Equals("Picture"))
                 {
                     pictureImage = Convert.ToBase64String(resizedImage);

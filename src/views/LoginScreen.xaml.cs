@@ -92,9 +92,6 @@ namespace Financial.views
         /// </summary>
         private void MobileNumber_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string oldVal = e.OldTextValue;
-            string newVal = e.NewTextValue;
-
             string strName = MobileNumberEntry.Text;
             if (strName != null && !strName.Equals(""))
             {
@@ -125,14 +122,12 @@ namespace Financial.views
                 // The overlay covers the whole page and blocks further taps until it is hidden
                 // again on every failure path.
                 overlay.IsVisible = true;
-                string username = "", email = "";
-                string json = "";
-                json = JsonConvert.SerializeObject(new models.RequestRegistration
+                string json = JsonConvert.SerializeObject(new models.RequestRegistration
                 {
                     mobileNumber = MobileNumberEntry.Text.Trim(),
                     password = PasswordEntry.Text.Trim(),
-                    userName = username,
-                    email = email,
+                    userName = "",
+                    email = "",
                     panNumber = "",
                     otp = "",
                     id = ""
@@ -153,8 +148,7 @@ namespace Financial.views
                     }
                     else
                     {
-                        ResponseRegistration objLogin = new ResponseRegistration();
-                        objLogin = JsonConvert.DeserializeObject<ResponseRegistration>(strResponse);
+                        ResponseRegistration objLogin = JsonConvert.DeserializeObject<ResponseRegistration>(strResponse);
                         // Throws if Status is missing; the catch then hides the overlay and
                         // shows the connection message.
                         if (objLogin.Status.Equals("OK"))

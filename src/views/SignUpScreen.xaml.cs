@@ -133,8 +133,6 @@ namespace Financial.views
 
 		private void MobileNumber_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			string oldValue = e.OldTextValue;
-			string newValue = e.NewTextValue;
 			string NewText = MobileNumberEntry.Text;
 			if (NewText != null && !NewText.Equals(""))
 			{
@@ -159,8 +157,6 @@ namespace Financial.views
 
 		private void PanCard_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			string oldValue = e.OldTextValue;
-			string newValue = e.NewTextValue;
 			string NewText = PanCardEntry.Text;
 			if (NewText != null && !NewText.Equals(""))
 			{
