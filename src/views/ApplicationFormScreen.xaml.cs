@@ -702,30 +702,30 @@ namespace Financial.views
             try
             {
                 this.overlay.IsVisible = true;
-                RequestApplicationForm requestIndi = new RequestApplicationForm();
+                RequestApplicationForm requestApplicationForm = new RequestApplicationForm();
                 // Reads the signed-in user's number from the shared registration response, so that
                 // response must be loaded before this screen submits.
-                requestIndi.userMobile = GeneralConstants.responseRegistration.dataDetails.MobileNumber;
-                requestIndi.ApplicationName = NameEntry.Text.Trim();
-                requestIndi.Address = AddressEntry.Text.Trim();
-                requestIndi.Pincode = PincodeEntry.Text.Trim();
-                requestIndi.State = StateEntry.Text.Trim();
-                requestIndi.Mobile = MobileNumberEntry.Text.Trim();
-                requestIndi.Email = EmailEntry.Text.Trim();
-                requestIndi.LoadAmt = AmountEntry.Text.Trim();
-                requestIndi.PanCardNum = PanCardEntry.Text.Trim();
-                requestIndi.AadharNum = AadharCardEntry.Text.Trim();
-                requestIndi.UserImg = pictureImage;
-                requestIndi.PanCardImg = panImage;
-                requestIndi.AadharFrontImg = aadharFrontImage;
-                requestIndi.AadharBackImg = aadharBackImage;
-                requestIndi.BankStatementImg = pdfFile;
+                requestApplicationForm.userMobile = GeneralConstants.responseRegistration.dataDetails.MobileNumber;
+                requestApplicationForm.ApplicationName = NameEntry.Text.Trim();
+                requestApplicationForm.Address = AddressEntry.Text.Trim();
+                requestApplicationForm.Pincode = PincodeEntry.Text.Trim();
+                requestApplicationForm.State = StateEntry.Text.Trim();
+                requestApplicationForm.Mobile = MobileNumberEntry.Text.Trim();
+                requestApplicationForm.Email = EmailEntry.Text.Trim();
+                requestApplicationForm.LoadAmt = AmountEntry.Text.Trim();
+                requestApplicationForm.PanCardNum = PanCardEntry.Text.Trim();
+                requestApplicationForm.AadharNum = AadharCardEntry.Text.Trim();
+                requestApplicationForm.UserImg = pictureImage;
+                requestApplicationForm.PanCardImg = panImage;
+                requestApplicationForm.AadharFrontImg = aadharFrontImage;
+                requestApplicationForm.AadharBackImg = aadharBackImage;
+                requestApplicationForm.BankStatementImg = pdfFile;
 
-                requestIndi.applicationType = type;
+                requestApplicationForm.applicationType = type;
 
-                string str = JsonConvert.SerializeObject(requestIndi);
+                string json = JsonConvert.SerializeObject(requestApplicationForm);
 
-                var strResponse = await App.WebserviceManager.CallRestServices(GeneralConstants.ApplicationModule, str, GeneralConstants.ContentTypeApplicationJson);
+                var strResponse = await App.WebserviceManager.CallRestServices(GeneralConstants.ApplicationModule, json, GeneralConstants.ContentTypeApplicationJson);
                
                 // The service manager's result is read as a string: an empty string or the
                 // literals "Failed" and "Exception" mean the request did not complete, and
@@ -739,8 +739,8 @@ namespace Financial.views
                     }
                     else
                     {
-                        var ResponsePerson = JsonConvert.DeserializeObject<ResponseRegistration>(strResponse);
-                        if (ResponsePerson.Status.Equals("OK"))
+                        var responseApplication = JsonConvert.DeserializeObject<ResponseRegistration>(strResponse);
+                        if (responseApplication.Status.Equals("OK"))
                         {
                             this.overlay.IsVisible = false;
 
@@ -754,7 +754,7 @@ namespace Financial.views
                         else
                         {
                             this.overlay.IsVisible = false;
-                            await DisplayAlert("", ResponsePerson.Message != null ? ResponsePerson.Message : "", "OK");
+                            await DisplayAlert("", responseApplication.Message != null ? responseApplication.Message : "", "OK");
                         }
                     }
                 }

@@ -92,21 +92,21 @@ namespace Financial.views
         /// </summary>
         private void MobileNumber_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string strName = MobileNumberEntry.Text;
-            if (strName != null && !strName.Equals(""))
+            string mobileNumber = MobileNumberEntry.Text;
+            if (mobileNumber != null && !mobileNumber.Equals(""))
             {
-                string inputStr = strName[strName.Length - 1].ToString();
+                string inputStr = mobileNumber[mobileNumber.Length - 1].ToString();
                 if (!GeneralConstants.MobileNumberString.Contains((inputStr.ToLower())))
                 {
-                    strName = strName.Remove(strName.Length - 1);
-                    MobileNumberEntry.Text = strName;
+                    mobileNumber = mobileNumber.Remove(mobileNumber.Length - 1);
+                    MobileNumberEntry.Text = mobileNumber;
                 }
                 // Caps input at ten digits, the same length checkValidation requires; each pass
                 // drops only one trailing character.
-                if (strName.Length > 10)
+                if (mobileNumber.Length > 10)
                 {
-                    strName = strName.Remove(strName.Length - 1);
-                    MobileNumberEntry.Text = strName;
+                    mobileNumber = mobileNumber.Remove(mobileNumber.Length - 1);
+                    MobileNumberEntry.Text = mobileNumber;
                 }
             }
         }

@@ -199,8 +199,8 @@ namespace Financial.views
 						if (responseRegistration.Status.Equals("OK") || responseRegistration.Status.Equals("OtpPending"))
 						{
 							// The OTP screen gets the raw response text, not the parsed object.
-							var pfpObj = new OTPScreen(strResponse);
-							await Navigation.PushAsync(pfpObj);
+							var otpScreen = new OTPScreen(strResponse);
+							await Navigation.PushAsync(otpScreen);
 						}
 						else
 						{
