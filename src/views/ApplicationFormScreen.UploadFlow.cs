@@ -113,15 +113,15 @@ namespace Financial.views
                 {
                     // The response is parsed as a JSON array. Its first element carries a Status
                     // string and a PostOffice list.
-                    var vendorsArray = JsonConvert.DeserializeObject<dynamic>(response);
-                    var J = vendorsArray[0];
-                    if (J.Status == "Success")
+                    var pincodeResults = JsonConvert.DeserializeObject<dynamic>(response);
+                    var pincodeResult = pincodeResults[0];
+                    if (pincodeResult.Status == "Success")
                     {
                         // The state comes from the first post office only. On success this assumes
                         // PostOffice has at least one entry.
-                        var list = vendorsArray[0].PostOffice[0];
+                        var postOffice = pincodeResults[0].PostOffice[0];
 
-                        StateEntry.Text = list.State;
+                        StateEntry.Text = postOffice.State;
                         isValid = true;
                     }
                     else
@@ -654,7 +654,7 @@ namespace Financial.views
                     // shows a credentials alert, resets the main page and stops the submit.
                     if (response == "200")
                     {
-                        var json = await postFile(App.BaseURL + "rest/mb/secure/" + App.currentUser.user.id + "/applications/"
+                        await postFile(App.BaseURL + "rest/mb/secure/" + App.currentUser.user.id + "/applications/"
                                                                              + App.currentUser.application.application_id + "/uploadfile", path, fileDict);
                     }
                     else if (response == "440")
@@ -687,7 +687,7 @@ namespace Financial.views
 
                         if (responses == "200")
                         {
-                            var json = await postFile(App.BaseURL + "rest/mb/secure/" + App.currentUser.user.id + "/applications/"
+                            await postFile(App.BaseURL + "rest/mb/secure/" + App.currentUser.user.id + "/applications/"
                                            + App.currentUser.application.application_id + "/uploadfile", path, fileDict);
                             message = "success";
                         }
@@ -732,10 +732,8 @@ namespace Financial.views
                 PDFAsBytes = File.ReadAllBytes(filepath);
                 if (PDFAsBytes != null)
                 {
-                    var requestUrl = filePath;
-
-                    string fileName = System.IO.Path.GetFileName(requestUrl);
-                    var extension = System.IO.Path.GetExtension(requestUrl);
+                    string fileName = System.IO.Path.GetFileName(filepath);
+                    var extension = System.IO.Path.GetExtension(filepath);
 
                     // The PDF bytes are sent Base64-encoded in the "file" form field, separately
                     // from the path handed to postFile.
@@ -752,8 +750,8 @@ namespace Financial.views
                         dict.Add("file_format_type", "fileformat_" + extension);
                         dict.Add("file", contents);
 
-                        var json = await postFile(App.BaseURL + "rest/mb/secure/" + App.currentUser.user.id + "/applications/"
-                                                                             + App.currentUser.application.application_id + "/uploadfile", requestUrl, dict);
+                        await postFile(App.BaseURL + "rest/mb/secure/" + App.currentUser.user.id + "/applications/"
+                                                                             + App.currentUser.application.application_id + "/uploadfile", filepath, dict);
                     }
                     else if (response == "440")
                     {
@@ -770,7 +768,7 @@ namespace Financial.views
                     // The parts are joined with commas. Base64 text never contains a comma, so the
                     // first split part is always the full encoding. The caller reads the remaining
                     // fields by position.
-                    return contents + ',' + fileName + ',' + extension + ',' + requestUrl;
+                    return contents + ',' + fileName + ',' + extension + ',' + filepath;
                 }
                 else
                 {
